@@ -76,6 +76,8 @@ namespace StopTheCycle
 
         RenderTarget2D sceneTarget;
         Effect postEffect;
+        BlendState screenBlend = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One, ColorDestinationBlend = Blend.InverseSourceColor, AlphaDestinationBlend = Blend.InverseSourceColor };
+        BlendState multiplyBlend = new BlendState { ColorSourceBlend = Blend.Zero, AlphaSourceBlend = Blend.Zero, ColorDestinationBlend = Blend.SourceColor, AlphaDestinationBlend = Blend.SourceColor };
         private float timeSinceSpeedChange = 10;
         private float timeSinceNuke = 10;
 
@@ -142,7 +144,7 @@ namespace StopTheCycle
             MediaPlayer.IsRepeating = true;
             MediaPlayer.Play(song);
 
-            sceneTarget = new RenderTarget2D(GraphicsDevice, SCREEN_WIDTH, SCREEN_HEIGHT, 1, SurfaceFormat.Bgr32);
+            sceneTarget = new RenderTarget2D(GraphicsDevice, SCREEN_WIDTH, SCREEN_HEIGHT, false, SurfaceFormat.Color, DepthFormat.None);
 
             entityTextures = new Texture2D[6];
             entityTextures[(int)Entity.Type.Grass] = grassTex;
@@ -381,11 +383,10 @@ namespace StopTheCycle
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime)
         {
-            GraphicsDevice.SetRenderTarget(0, sceneTarget);
+            GraphicsDevice.SetRenderTarget(sceneTarget);
             GraphicsDevice.Clear(Color.Black);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
-            GraphicsDevice.RenderState.SourceBlend = Blend.One;
-            GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceColor;
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
+            GraphicsDevice.BlendState = screenBlend;
 
             spriteBatch.Draw(skyTex, Vector2.Zero, Color.White);
             if (!sunDestroyed)
@@ -410,7 +411,7 @@ namespace StopTheCycle
             }
             spriteBatch.End();
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
 
             for (int i = 0; i < entities.Count; i++)
             {
@@ -419,9 +420,8 @@ namespace StopTheCycle
                 if (i == (int)Entity.Type.Nuke)
                 {
                     spriteBatch.End();
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
-                    GraphicsDevice.RenderState.SourceBlend = Blend.One;
-                    GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceColor;
+                    spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
+                    GraphicsDevice.BlendState = screenBlend;
                 }
                 foreach(Entity entElement in entElementList)
                 {
@@ -436,7 +436,7 @@ namespace StopTheCycle
                 if (i == (int)Entity.Type.Nuke)
                 {
                     spriteBatch.End();
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+                    spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
                 }
             }
 
@@ -471,31 +471,23 @@ namespace StopTheCycle
 
             spriteBatch.End();
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
 
-            GraphicsDevice.RenderState.SourceBlend = Blend.Zero;
-            GraphicsDevice.RenderState.DestinationBlend = Blend.SourceColor;
+            GraphicsDevice.BlendState = multiplyBlend;
             spriteBatch.Draw(vignetteTex, Vector2.Zero, Color.White);
 
             spriteBatch.End();
 
 
-            GraphicsDevice.SetRenderTarget(0, null);
+            GraphicsDevice.SetRenderTarget(null);
 
-            Texture2D renderTexture = sceneTarget.GetTexture();
+            Texture2D renderTexture = sceneTarget;
             postEffect.Parameters["t"].SetValue((float)gameTime.TotalGameTime.TotalSeconds);
             postEffect.Parameters["brightness"].SetValue(fade2);
-            postEffect.CommitChanges();
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
-            postEffect.Begin();
-
-            postEffect.CurrentTechnique.Passes[0].Begin();
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
+            postEffect.CurrentTechnique.Passes[0].Apply();
 
             spriteBatch.Draw(renderTexture, Vector2.Zero, Color.White);
-
-            postEffect.CurrentTechnique.Passes[0].End();
-
-            postEffect.End();
 
             spriteBatch.End();
 
@@ -503,12 +495,12 @@ namespace StopTheCycle
             {
                 float nukePow = 1 - (timeSinceNuke / 1f);
                 nukePow = nukePow * nukePow;
-                spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+                spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Additive);
                 spriteBatch.Draw(nukeOverlayTex, Vector2.Zero, new Color(nukePow, nukePow, nukePow, 1));
                 spriteBatch.End();
             }
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
 
             if (timeSinceSpeedChange < 3f)
             {
