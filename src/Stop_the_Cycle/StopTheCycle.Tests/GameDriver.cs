@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
@@ -52,6 +53,9 @@ namespace StopTheCycle.Tests
 
         private static BlockingCollection<Action> StartGameThread()
         {
+            // MonoGame keeps some GL entry points from the first game; held loaded, EGL's libraries keep them valid
+            // (closed with the last window, they would come back elsewhere).
+            NativeLibrary.Load("libEGL.so.1");
             BlockingCollection<Action> queue = new BlockingCollection<Action>();
             new Thread(() => { foreach (Action a in queue.GetConsumingEnumerable()) a(); }) { IsBackground = true }.Start();
             return queue;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -33,8 +34,7 @@ namespace StopTheCycle.Tests
             {
                 driver.Do(() =>
                 {
-                    Assert.Equal(1280, driver.Game.GraphicsDevice.PresentationParameters.BackBufferWidth);
-                    Assert.Equal(720, driver.Game.GraphicsDevice.PresentationParameters.BackBufferHeight);
+                    Assert.Equal(new Rectangle(0, 0, 1280, 720), driver.Game.Window.ClientBounds);
                     Assert.Equal(MediaState.Playing, MediaPlayer.State);
                     Assert.True(MediaPlayer.IsRepeating);
                     Assert.Equal(Game1.State.Nothing, Game1.currentState);
@@ -163,6 +163,7 @@ namespace StopTheCycle.Tests
             using (GameDriver driver = new GameDriver())
             {
                 driver.Scroll(-10);
+                driver.WaitUntil(() => Game1.currentState != Game1.State.Nothing, 30);
                 driver.Click(636, 170);
                 driver.Click(590, 430);
                 Assert.True(driver.Do(() => driver.Field<bool>("sunDestroyed")), "YES before 4.6 s");

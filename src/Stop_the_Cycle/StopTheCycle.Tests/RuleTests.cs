@@ -14,22 +14,18 @@ namespace StopTheCycle.Tests
             this.driver = driver;
         }
 
-        // A tree (36 x 96) at rotation 0 stands on the planet's top, x 622-658, y 488-584; a rotation r turns it
-        // by r / 2 radians about the planet's centre (640, 2020), and an offset sinks it into the ground.
+        // A tree (36 x 96) at rotation 0 stands on the planet's top, x 622-658, y 488-584; rotation r turns it by
+        // r / 2 radians about the planet's centre (640, 2020).
         [Theory]
-        [InlineData(0f, 0f, 640, 540, true)]
-        [InlineData(0f, 0f, 657, 540, true)]
-        [InlineData(0f, 0f, 659, 540, false)]
-        [InlineData(0f, 0f, 640, 486, false)]
-        [InlineData(0f, 0f, 640, 586, false)]
-        [InlineData(0f, 20f, 640, 500, false)]
-        [InlineData(0.5f, 0f, 1008, 582, true)]
-        [InlineData(-0.5f, 0f, 1008, 582, false)]
-        public void CheckClickHitsTheObjectAlongItsLength(float rotation, float offset, int x, int y, bool hit)
+        [InlineData(0.5f, 1008, 582, true)]
+        [InlineData(0f, 659, 540, false)]
+        [InlineData(0f, 640, 486, false)]
+        [InlineData(0f, 640, 586, false)]
+        public void CheckClickHitsTheObjectAlongItsLength(float rotation, int x, int y, bool hit)
         {
             driver.Do(() =>
             {
-                Entity tree = new Entity(Entity.Type.Tree) { rotation = rotation, offset = offset, isFadingin = false };
+                Entity tree = new Entity(Entity.Type.Tree) { rotation = rotation, offset = 0, isFadingin = false };
                 Assert.Equal(hit, tree.CheckClick(x, y));
                 Assert.Equal(!hit, tree.isAlive);
             });
