@@ -24,7 +24,7 @@ namespace StopTheCycle.Tests
         private readonly TaskCompletionSource<Exception> exited = new TaskCompletionSource<Exception>();
 
         public Game1 Game { get; private set; }
-        public bool HasExited => exited.Task.IsCompleted;
+        private bool HasExited => exited.Task.IsCompleted;
 
         public GameDriver()
         {
@@ -107,7 +107,7 @@ namespace StopTheCycle.Tests
         /// <summary>Reads a private field of the game; call it on the game's thread.</summary>
         public T Field<T>(string name) => (T)typeof(Game1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
 
-        public static void Xdotool(string args)
+        private static void Xdotool(string args)
         {
             using (Process p = Process.Start("xdotool", args))
             {

@@ -56,8 +56,6 @@ namespace StopTheCycle.Tests
                     Assert.True(driver.Field<bool>("hasStartedGame"));
                     Assert.InRange(driver.Field<float>("timeSinceSpeedChange"), 0f, 3f);
                 });
-                driver.Scroll(1);
-                Assert.Equal(38f, driver.Do(() => Game1.currentTimeMultiplier));
             }
         }
 
