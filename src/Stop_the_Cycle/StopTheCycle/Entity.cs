@@ -64,7 +64,7 @@ namespace StopTheCycle
                 fadeTime = 0.5f;
                 transparency = 1;
                 isFadingin = false;
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < (int)Type.Nuke; i++)
                 {
                     List<Entity> list = Game1.entities[i];
                     for (int j = 0; j < list.Count; j++)

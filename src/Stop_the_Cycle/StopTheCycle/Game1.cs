@@ -146,7 +146,7 @@ namespace StopTheCycle
 
             sceneTarget = new RenderTarget2D(GraphicsDevice, SCREEN_WIDTH, SCREEN_HEIGHT, false, SurfaceFormat.Color, DepthFormat.None);
 
-            entityTextures = new Texture2D[6];
+            entityTextures = new Texture2D[(int)Entity.Type.Max];
             entityTextures[(int)Entity.Type.Grass] = grassTex;
             entityTextures[(int)Entity.Type.Shrub] = shrubTex;
             entityTextures[(int)Entity.Type.Tree] = treeTex;
