@@ -45,7 +45,7 @@ namespace StopTheCycle
             rotation = rotation * 2f - 1f;
             float otherRot = (float)rand.NextDouble();
             otherRot = otherRot * 2f - 1f;
-            rotation = (rotation + (otherRot)) / 2f;
+            rotation = (rotation + otherRot) / 2f;
 
             if (type == Type.Skyscraper)
             {
@@ -102,7 +102,7 @@ namespace StopTheCycle
             }
             else if (isFadingin)
             {
-                transparency = (float)Math.Min(1f, transparency + deltaT / fadeTime);
+                transparency = Math.Min(1f, transparency + deltaT / fadeTime);
                 if (transparency >= 1f)
                 {
                     isFadingin = false;
@@ -115,7 +115,7 @@ namespace StopTheCycle
             if (!isAlive || isFadingin) return false;
 
             Vector2 root = new Vector2(0, -(1436f - offset)); // Grass bottom left
-            Vector2 top = new Vector2(0, -(1436 + (height) - offset)); // Grass top left
+            Vector2 top = new Vector2(0, -(1436 + height - offset)); // Grass top left
             Matrix rotMatrix = Matrix.CreateFromAxisAngle(Vector3.Backward, rotation / 2);
             root = Vector2.Transform(root, rotMatrix);
             top = Vector2.Transform(top, rotMatrix);

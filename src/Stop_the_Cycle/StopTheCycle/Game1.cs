@@ -347,7 +347,7 @@ namespace StopTheCycle
         {
             currentState = state;
             timeThisState = 0;
-            neededTimeThisState = ((float)rand.NextDouble() * 5f + 5f);
+            neededTimeThisState = (float)rand.NextDouble() * 5f + 5f;
             if (state == State.Nothing)
             {
                 neededTimeThisState += 40;
@@ -405,7 +405,7 @@ namespace StopTheCycle
             {
                 if (timeSinceSunDestroyed < 0.25f)
                 {
-                    float fade = 1 - ((timeSinceSunDestroyed) / 0.25f);
+                    float fade = 1 - (timeSinceSunDestroyed / 0.25f);
                     spriteBatch.Draw(atmosphereTex, Vector2.Zero, new Color(fade, fade, fade, 1));
                 }
             }
@@ -445,7 +445,7 @@ namespace StopTheCycle
             float fade2 = 1;
             if (sunDestroyed)
             {
-                fade2 = (float)Math.Max(0, 1 - (timeSinceSunDestroyed / 0.25f));
+                fade2 = Math.Max(0, 1 - (timeSinceSunDestroyed / 0.25f));
                 overlay = new Color(fade2, fade2, fade2, 1);
             }
             else if (!firstGameLaunch)
@@ -481,13 +481,12 @@ namespace StopTheCycle
 
             GraphicsDevice.SetRenderTarget(null);
 
-            Texture2D renderTexture = sceneTarget;
             postEffect.Parameters["t"].SetValue((float)gameTime.TotalGameTime.TotalSeconds);
             postEffect.Parameters["brightness"].SetValue(fade2);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
             postEffect.CurrentTechnique.Passes[0].Apply();
 
-            spriteBatch.Draw(renderTexture, Vector2.Zero, Color.White);
+            spriteBatch.Draw(sceneTarget, Vector2.Zero, Color.White);
 
             spriteBatch.End();
 
