@@ -442,16 +442,16 @@ namespace StopTheCycle
 
             Color overlay = Color.White;
 
-            float fade2 = 1;
+            float brightness = 1;
             if (sunDestroyed)
             {
-                fade2 = Math.Max(0, 1 - (timeSinceSunDestroyed / 0.25f));
-                overlay = new Color(fade2, fade2, fade2, 1);
+                brightness = Math.Max(0, 1 - (timeSinceSunDestroyed / 0.25f));
+                overlay = new Color(brightness, brightness, brightness, 1);
             }
             else if (!firstGameLaunch)
             {
-                fade2 = Math.Min(1, (timeSinceGameLaunch / 0.25f));
-                overlay = new Color(fade2, fade2, fade2, 1);
+                brightness = Math.Min(1, (timeSinceGameLaunch / 0.25f));
+                overlay = new Color(brightness, brightness, brightness, 1);
             }
 
             if (currentState == State.Nothing || currentState == State.Nukes)
@@ -462,7 +462,7 @@ namespace StopTheCycle
             {
                 spriteBatch.Draw(groundTex, Vector2.Zero, overlay);
                 float multiplier = timeThisState / neededTimeThisState;
-                spriteBatch.Draw(groundLivingTex, Vector2.Zero, new Color(fade2, fade2, fade2, multiplier));
+                spriteBatch.Draw(groundLivingTex, Vector2.Zero, new Color(brightness, brightness, brightness, multiplier));
             }
             else
             {
@@ -482,7 +482,7 @@ namespace StopTheCycle
             GraphicsDevice.SetRenderTarget(null);
 
             postEffect.Parameters["t"].SetValue((float)gameTime.TotalGameTime.TotalSeconds);
-            postEffect.Parameters["brightness"].SetValue(fade2);
+            postEffect.Parameters["brightness"].SetValue(brightness);
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
             postEffect.CurrentTechnique.Passes[0].Apply();
 
@@ -514,8 +514,8 @@ namespace StopTheCycle
                 {
                     b += "I";
                 }
-                spriteBatch.DrawString(smallFont, b, new Vector2(450, 650), new Color(1, 1, 1, fade * 0.33f * fade2));
-                spriteBatch.DrawString(smallFont, s, new Vector2(450, 650), new Color(1, 1, 1, fade * fade2));
+                spriteBatch.DrawString(smallFont, b, new Vector2(450, 650), new Color(1, 1, 1, fade * 0.33f * brightness));
+                spriteBatch.DrawString(smallFont, s, new Vector2(450, 650), new Color(1, 1, 1, fade * brightness));
 
             }
 
@@ -524,16 +524,16 @@ namespace StopTheCycle
                 float fadeAll = 1f - (timeSinceGameStart / 0.5f);
                 float fadeTitle = fadeAll * Math.Max(0f, Math.Min(1f, (timeSinceGameLaunch - 0.5f) / 2.3f));
                 float fadeInstruction = fadeAll * Math.Max(0f, Math.Min(1f, (timeSinceGameLaunch - 4.5f) / 2.3f));
-                spriteBatch.DrawString(bigFont, "STOP THE CYCLE", new Vector2(300, 300), new Color(1, 1, 1, fadeTitle * 0.6f * fade2));
-                spriteBatch.DrawString(smallFont, "USE THE SCROLL WHEEL TO SLOW TIME", new Vector2(355, 400), new Color(1, 1, 1, fadeInstruction * 0.4f * fade2));
+                spriteBatch.DrawString(bigFont, "STOP THE CYCLE", new Vector2(300, 300), new Color(1, 1, 1, fadeTitle * 0.6f * brightness));
+                spriteBatch.DrawString(smallFont, "USE THE SCROLL WHEEL TO SLOW TIME", new Vector2(355, 400), new Color(1, 1, 1, fadeInstruction * 0.4f * brightness));
             }
             if (timeSinceGameStart > 5f && timeSinceGameStart < 17f)
             {
                 float fadeAll = Math.Max(0f, Math.Min(1f, 1f - (timeSinceGameStart - 15f) / 2));
                 float fadeInstruction1 = fadeAll * Math.Max(0f, Math.Min(1f, (timeSinceGameStart - 5f) / 2.3f));
                 float fadeInstruction2 = fadeAll * Math.Max(0f, Math.Min(1f, (timeSinceGameStart - 9f) / 2.3f));
-                spriteBatch.DrawString(smallFont, "CLICK ON OBJECTS TO REMOVE THEM FROM EXISTENCE", new Vector2(232, 340), new Color(1, 1, 1, fadeInstruction1 * 0.4f * fade2));
-                spriteBatch.DrawString(smallFont, "YOUR GOAL IS TO STOP THE ENDLESS CYCLE", new Vector2(295, 390), new Color(1, 1, 1, fadeInstruction2 * 0.4f * fade2));
+                spriteBatch.DrawString(smallFont, "CLICK ON OBJECTS TO REMOVE THEM FROM EXISTENCE", new Vector2(232, 340), new Color(1, 1, 1, fadeInstruction1 * 0.4f * brightness));
+                spriteBatch.DrawString(smallFont, "YOUR GOAL IS TO STOP THE ENDLESS CYCLE", new Vector2(295, 390), new Color(1, 1, 1, fadeInstruction2 * 0.4f * brightness));
             }
             if (sunDestroyed)
             {
